@@ -1,0 +1,9 @@
+namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
+{
+	[Legacy]
+	public enum HttpClientType
+	{
+		Http,
+		Json
+	}
+}
