@@ -56,13 +56,44 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
             {
                 using (CancellationTokenSource cts = GetCancellationTokenSource(request, ct))
                 {
-                    return await m_client.SendAsync(request, completionOption, cts.Token);
+                    // HttpClient sends a request message only once, so each send gets a fresh copy
+                    // and a resent request (redirect, token retry) goes out again. The address that
+                    // HttpClient resolves is handed back to the caller's request.
+                    HttpRequestMessage copy = Copy(request);
+                    HttpResponseMessage response = await m_client.SendAsync(copy, completionOption, cts.Token);
+                    request.RequestUri = copy.RequestUri;
+                    return response;
                 }
             }
             catch (System.Exception e) when (e is HttpRequestException || (e is TaskCanceledException && !ct.IsCancellationRequested))
             {
                 throw new NetworkException(NetworkStatusCode.UnknownError, $"Failed to query {request.RequestUri}.", e);
             }
+        }
+
+        /// <summary>
+        /// Keeps the method, address, headers, content, version and properties, the per-request
+        /// timeout among them.
+        /// </summary>
+        static HttpRequestMessage Copy(HttpRequestMessage request)
+        {
+            var copy = new HttpRequestMessage(request.Method, request.RequestUri)
+            {
+                Content = request.Content,
+                Version = request.Version
+            };
+
+            foreach (var header in request.Headers)
+            {
+                copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            foreach (var property in request.Properties)
+            {
+                copy.Properties[property.Key] = property.Value;
+            }
+
+            return copy;
         }
 
         CancellationTokenSource GetCancellationTokenSource(HttpRequestMessage request, CancellationToken ct)

@@ -35,8 +35,8 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
             var response = await m_client.SendAsync(request, completionOption, ct);
             if (ShouldRedirectRequest(response))
             {
-                // A relative Location is resolved against the current request address. The same
-                // request object is resent with its address changed in place.
+                // A relative Location is resolved against the current request address. The request
+                // is resent with its address changed in place.
                 request.RequestUri = response.Headers.Location.IsAbsoluteUri ?
                     response.Headers.Location :
                     new Uri(request.RequestUri, response.Headers.Location);

@@ -51,8 +51,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
                 // Silently invalidate the token; this causes to force to renew the token
                 await m_oAuth2Session.InvalidateTokenAsync(ct);
 
-                // A second Unauthorized is not caught here and reaches the caller. The same
-                // request object is resent, so it must be one that can be sent again.
+                // A second Unauthorized is not caught here and reaches the caller.
                 response = await SendAuthorizedRequestAsync(request, completionOption, ct);
             }
 

@@ -5,8 +5,6 @@ using Lantedor.DeviceIntegration.Protocol.Common.Msg;
 
 namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 {
-    using Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient.Obsolete;
-
     /// <summary>
     /// This class provides a generic way to handle the web camera operation. 
     /// </summary>

@@ -5,8 +5,6 @@ using Lantedor.DeviceIntegration.Protocol.Common.Exception;
 
 namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 {
-    using Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient.Obsolete;
-
     /// <summary>
     /// This class implements the <see cref="IHttpResponseValidator"/> interface to validate if the request was well authenticated.
     /// </summary>

@@ -6,8 +6,6 @@ using Lantedor.DeviceIntegration.Protocol.Common.Http.Handlers;
 
 namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 {
-    using Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient.Obsolete;
-
     /// <summary>
     /// Implementation of <see cref="IHttpClientFactory"/>.
     /// </summary>

@@ -9,8 +9,6 @@ using Lantedor.DeviceIntegration.Protocol.Common.Exception;
 
 namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 {
-    using Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient.Obsolete;
-
     /// <summary>
     /// This class defines an INetworkClient using HttpClientWrapperOld.
     /// </summary>

@@ -4,8 +4,6 @@ using Lantedor.DeviceIntegration.Protocol.Common.Configuration;
 
 namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 {
-    using Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient.Obsolete;
-
     /// <summary>
     /// This class defines an INetworkClient for Json.
     /// </summary>

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 
 namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 {
-    using Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient.Obsolete;
-
     /// <summary>
     /// This class implements the <see cref="DelegatingHandler"/> to validate the http response.
     /// </summary>

@@ -1,0 +1,55 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using Lantedor.DeviceIntegration.Protocol.Common;
+using Lantedor.Stubs.Camera;
+
+namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
+{
+    /// <summary>
+    /// Starts the camera stand-in on a free port of 127.0.0.1 and builds what a host passes to reach it.
+    /// </summary>
+    static class Device
+    {
+        public const string User = "admin";
+        public const string Password = "secret";
+
+        public static CameraStandIn Start(string scheme = "Digest")
+        {
+            return new CameraStandIn(FreePort(), User, Password, scheme);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static SecureString Secure(string text)
+        {
+            var secure = new SecureString();
+            foreach (char c in text)
+            {
+                secure.AppendChar(c);
+            }
+            return secure;
+        }
+
+        public static ConnectionParameters Parameters(CameraStandIn camera, string password = Password,
+            AuthenticationScheme scheme = AuthenticationScheme.Digest, bool allowUnsecure = false)
+        {
+            return new ConnectionParameters
+            {
+                HostAddress = camera.Address.Host,
+                CommandPort = (ushort)camera.Address.Port,
+                Username = User,
+                Password = Secure(password),
+                AuthScheme = scheme,
+                AllowUnsecureConnection = allowUnsecure,
+            };
+        }
+    }
+}
