@@ -1,13 +1,17 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Security;
-using Lantedor.DeviceIntegration.Protocol.Common;
+using System.Threading.Tasks;
+using Lantedor.DeviceIntegration.Protocol.Common.Exception;
 using Lantedor.Stubs.Camera;
+using Xunit;
 
 namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
 {
     /// <summary>
-    /// Starts the camera stand-in on a free port of 127.0.0.1 and builds what a host passes to reach it.
+    /// Starts the camera stand-in on a free port of 127.0.0.1, builds what a host passes to reach it,
+    /// and reads the code of the NetworkException that a call ends in.
     /// </summary>
     static class Device
     {
@@ -27,6 +31,8 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             listener.Stop();
             return port;
         }
+
+        public static async Task<NetworkStatusCode> ErrorCodeAsync(Func<Task> send) => (await Assert.ThrowsAnyAsync<NetworkException>(send)).ExceptionCode;
 
         public static SecureString Secure(string text)
         {
