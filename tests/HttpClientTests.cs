@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Lantedor.DeviceIntegration.Protocol.Common.Configuration;
@@ -37,10 +39,24 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             }
             Assert.Equal(NetworkStatusCode.NotFound, await Device.ErrorCodeAsync(() => GetAsync(client, "/twice")));
 
-            var request = new HttpRequestMessage(HttpMethod.Get, "/");
-            request.SetTimeout(TimeSpan.FromTicks(1));
-            var timedOut = await Assert.ThrowsAsync<NetworkException>(() => client.SendAsync(request, HttpCompletionOption.ResponseContentRead, CancellationToken.None));
-            Assert.IsType<TaskCanceledException>(timedOut.InnerException);
+            // A device that accepts the connection and never answers: the request's timeout, not the
+            // configured 20 seconds, ends the call.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                using var silentClient = new HttpClientBuilder().Build();
+                var request = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/");
+                request.SetTimeout(TimeSpan.FromMilliseconds(300));
+                var watch = Stopwatch.StartNew();
+                var timedOut = await Assert.ThrowsAsync<NetworkException>(() => silentClient.SendAsync(request, HttpCompletionOption.ResponseContentRead, CancellationToken.None));
+                Assert.IsType<TaskCanceledException>(timedOut.InnerException);
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         [Theory]

@@ -124,7 +124,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
         {
             using var camera = Device.Start();
             var parameters = Device.Parameters(camera);
-            using var webClient = new ParametersWebClient(new HttpClientFactory().Build(HttpClientType.Http, parameters, new int[0]));
+            using var webClient = new ParametersWebClient(new HttpClientFactory().Build(HttpClientType.Http, CredentialCacheBuilder.BuildCredentialCache(parameters)));
 
             var response = await webClient.GetAsync<HttpResponseMsg<Dictionary<string, string>>>(new PageRequest { ConnectParams = parameters }, CancellationToken.None);
 
@@ -185,7 +185,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             var parameters = Device.Parameters(camera);
             string address = new Uri(camera.Address, "/page").AbsoluteUri;
             using var builtClient = new HttpClientBuilder().Build();
-            using var networkClient = new HttpClientFactory().Build(HttpClientType.Http);
+            using var networkClient = new HttpClientFactory().Build(HttpClientType.Http, parameters, new int[0]);
 
             Assert.Equal(built, await Device.ErrorCodeAsync(() => builtClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, address), HttpCompletionOption.ResponseContentRead, CancellationToken.None)));
             Assert.Equal(get, await Device.ErrorCodeAsync(() => networkClient.GetAsync(address, CancellationToken.None)));
