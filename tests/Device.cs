@@ -32,6 +32,24 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             return port;
         }
 
+        /// <summary>
+        /// Runs the test against a device on 127.0.0.1 that accepts connections and never answers,
+        /// passing it that device's port.
+        /// </summary>
+        public static async Task WithSilentDeviceAsync(Func<int, Task> test)
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                await test(((IPEndPoint)silent.LocalEndpoint).Port);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
         public static async Task<NetworkStatusCode> ErrorCodeAsync(Func<Task> send) => (await Assert.ThrowsAnyAsync<NetworkException>(send)).ExceptionCode;
 
         public static SecureString Secure(string text)

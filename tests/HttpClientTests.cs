@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Lantedor.DeviceIntegration.Protocol.Common.Configuration;
@@ -41,22 +40,16 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
 
             // A device that accepts the connection and never answers: the request's timeout, not the
             // configured 20 seconds, ends the call.
-            var silent = new TcpListener(IPAddress.Loopback, 0);
-            silent.Start();
-            try
+            await Device.WithSilentDeviceAsync(async port =>
             {
                 using var silentClient = new HttpClientBuilder().Build();
-                var request = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/");
+                var request = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{port}/");
                 request.SetTimeout(TimeSpan.FromMilliseconds(300));
                 var watch = Stopwatch.StartNew();
                 var timedOut = await Assert.ThrowsAsync<NetworkException>(() => silentClient.SendAsync(request, HttpCompletionOption.ResponseContentRead, CancellationToken.None));
                 Assert.IsType<TaskCanceledException>(timedOut.InnerException);
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
-            }
-            finally
-            {
-                silent.Stop();
-            }
+            });
         }
 
         [Theory]

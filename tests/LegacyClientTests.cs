@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -80,22 +79,15 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
         [Fact]
         public async Task NetworkClientAndPageRetriever_TimeOut()
         {
-            var silent = new TcpListener(IPAddress.Loopback, 0);
-            silent.Start();
-            try
+            await Device.WithSilentDeviceAsync(async port =>
             {
-                int port = ((IPEndPoint)silent.LocalEndpoint).Port;
                 using var client = new HttpClientFactory().Build(HttpClientType.Http);
                 client.SetTimeout(1);
                 var parameters = new ConnectionParameters { HostAddress = "127.0.0.1", CommandPort = (ushort)port, Password = Device.Secure(Device.Password) };
 
                 Assert.Equal(NetworkStatusCode.RequestTimeout, await Device.ErrorCodeAsync(() => client.GetAsync($"http://127.0.0.1:{port}/", CancellationToken.None)));
                 Assert.Equal(NetworkStatusCode.RequestTimeout, await Device.ErrorCodeAsync(() => RetrieveAsync(parameters, timeout: 500)));
-            }
-            finally
-            {
-                silent.Stop();
-            }
+            });
         }
 
         [Theory]
