@@ -30,7 +30,19 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             camera.Redirects["/moved"] = "/";
             camera.Redirects["/twice"] = "/moved";
             var cache = CredentialCacheBuilder.Build(new[] { camera.Address }, new NetworkCredential(Device.User, Device.Password), false);
-            using var client = new HttpClientBuilder().WithConfiguration(s_noAutoRedirect).WithCredentialCache(cache).WithBaseAddress(camera.Address).Build();
+            var builder = new HttpClientBuilder().WithConfiguration(s_noAutoRedirect).WithBaseAddress(camera.Address);
+            // Each Build leaves the builder as it was: a client built later, from it or from a
+            // With copy, has a handler of its own and outlives the one disposed before it.
+            using (var first = builder.Build())
+            {
+                Assert.Equal(NetworkStatusCode.Unauthorized, await Device.ErrorCodeAsync(() => GetAsync(first, "/")));
+            }
+            var withCache = builder.WithCredentialCache(cache);
+            using (var other = withCache.Build())
+            {
+                Assert.Equal(HttpStatusCode.OK, (await GetAsync(other, "/")).StatusCode);
+            }
+            using var client = withCache.Build();
 
             using (var response = await GetAsync(client, "/moved"))
             {

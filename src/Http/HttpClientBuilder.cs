@@ -18,8 +18,8 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
     {
         readonly Uri m_baseAddress;
         readonly CredentialCache m_credentialCache;
-        HttpClientConfiguration m_configuration;
-        HttpClientHandler m_handler;
+        readonly HttpClientConfiguration m_configuration;
+        readonly HttpClientHandler m_handler;
 
         public HttpClientBuilder()
         {
@@ -34,22 +34,21 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
         }
 
         /// <summary>
-        /// Build assigns the defaults to m_handler and m_configuration, and a handler is owned by
-        /// the client it is built into, so calling Build twice on one builder shares a handler
-        /// between clients.
+        /// Builds a client and leaves the builder unchanged; without a handler from WithHandler,
+        /// each client gets a new handler of its own.
         /// </summary>
         public IHttpClient Build()
         {
-            m_handler = m_handler ?? new HttpClientHandler();
+            var handler = m_handler ?? new HttpClientHandler();
             // This overwrites any Credentials already set on a supplied handler.
-            m_handler.Credentials = m_credentialCache ?? new CredentialCache();
-            m_configuration = m_configuration ?? new HttpClientConfiguration();
+            handler.Credentials = m_credentialCache ?? new CredentialCache();
+            var configuration = m_configuration ?? new HttpClientConfiguration();
 
             // Layers from the outside in: status-code mapping, then redirect following, then the
             // raw HTTP call.
             return new DefaultHttpStatusCodeHandler(
                 new HttpRedirector(
-                    new HttpClientWrapper(m_handler, m_baseAddress, m_configuration)));
+                    new HttpClientWrapper(handler, m_baseAddress, configuration)));
         }
 
         public IHttpClientBuilder WithBaseAddress(Uri uri)
