@@ -161,30 +161,30 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
 
         /// <summary>
         /// The same status through the built client, the legacy client's GET and POST, and the page
-        /// retriever. A null expectation is not checked.
+        /// retriever. A 401 is the camera refusing a wrong password.
         /// </summary>
         [Theory]
         [InlineData(400, NetworkStatusCode.BadRequest, NetworkStatusCode.BadRequest, NetworkStatusCode.BadRequest, NetworkStatusCode.BadRequest)]
-        [InlineData(401, NetworkStatusCode.Unauthorized, NetworkStatusCode.Unauthorized, null, NetworkStatusCode.Unauthorized)]
+        [InlineData(401, NetworkStatusCode.Unauthorized, NetworkStatusCode.Unauthorized, NetworkStatusCode.Unauthorized, NetworkStatusCode.Unauthorized)]
         [InlineData(404, NetworkStatusCode.NotFound, NetworkStatusCode.NotFound, NetworkStatusCode.NotFound, NetworkStatusCode.UnknownError)]
         [InlineData(408, NetworkStatusCode.RequestTimeout, NetworkStatusCode.RequestTimeout, NetworkStatusCode.RequestTimeout, NetworkStatusCode.UnknownError)]
         [InlineData(503, NetworkStatusCode.UnknownError, NetworkStatusCode.UnknownError, NetworkStatusCode.UnknownError, NetworkStatusCode.UnknownError)]
         public async Task StatusCodes_BecomeNetworkStatusCodes(int status, NetworkStatusCode built, NetworkStatusCode get,
-            NetworkStatusCode? post, NetworkStatusCode retrieved)
+            NetworkStatusCode post, NetworkStatusCode retrieved)
         {
             using var camera = Device.Start();
-            camera.Statuses["/page"] = status;
-            var parameters = Device.Parameters(camera);
+            if (status != 401)
+            {
+                camera.Statuses["/page"] = status;
+            }
+            var parameters = Device.Parameters(camera, status == 401 ? "wrong" : Device.Password);
             string address = new Uri(camera.Address, "/page").AbsoluteUri;
             using var builtClient = new HttpClientBuilder().Build();
             using var networkClient = new HttpClientFactory().Build(HttpClientType.Http, parameters, new int[0]);
 
             Assert.Equal(built, await Device.ErrorCodeAsync(() => builtClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, address), HttpCompletionOption.ResponseContentRead, CancellationToken.None)));
             Assert.Equal(get, await Device.ErrorCodeAsync(() => networkClient.GetAsync(address, CancellationToken.None)));
-            if (post != null)
-            {
-                Assert.Equal(post, await Device.ErrorCodeAsync(() => networkClient.PostAsync(address, new StringContent("a=1"), CancellationToken.None)));
-            }
+            Assert.Equal(post, await Device.ErrorCodeAsync(() => networkClient.PostAsync(address, new StringContent("a=1"), CancellationToken.None)));
             Assert.Equal(retrieved, await Device.ErrorCodeAsync(() => RetrieveAsync(parameters)));
         }
     }

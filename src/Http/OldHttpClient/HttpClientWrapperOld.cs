@@ -166,6 +166,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
                 case HttpStatusCode.BadRequest:
                     throw new NetworkException(NetworkStatusCode.BadRequest, reasonPhrase);
 
+                case HttpStatusCode.Unauthorized:
+                    throw new NetworkException(NetworkStatusCode.Unauthorized, reasonPhrase);
+
                 case HttpStatusCode.NotFound:
                     throw new NetworkException(NetworkStatusCode.NotFound, reasonPhrase);
 
