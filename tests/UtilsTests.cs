@@ -43,7 +43,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
         {
             var converter = new StringIPAddressConverter();
 
-            Assert.Equal("\"127.0.0.1\"", JsonConvert.SerializeObject(IPAddress.Parse("127.0.0.1"), converter));
+            Assert.Equal("{\"Address\":\"127.0.0.1\"}", JsonConvert.SerializeObject(new { Address = IPAddress.Loopback }, converter));
             Assert.Equal(IPAddress.IPv6Loopback, JsonConvert.DeserializeObject<IPAddress>("\"::1\"", converter));
             Assert.Null(JsonConvert.DeserializeObject<IPAddress>("\"\"", converter));
         }

@@ -8,7 +8,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Utils.JsonConverters
     {
         public override bool CanConvert(Type objectType)
         {
-            return objectType == typeof(IPAddress);
+            return typeof(IPAddress).IsAssignableFrom(objectType);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
