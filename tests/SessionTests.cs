@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using Lantedor.DeviceIntegration.Protocol.Common.Concurrency;
 using Lantedor.DeviceIntegration.Protocol.Common.Configuration;
 using Lantedor.DeviceIntegration.Protocol.Common.Session;
@@ -38,8 +39,14 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
     {
         public int Created { get; private set; }
 
+        public bool Unreachable { get; set; }
+
         public IDeviceSession CreateSession(ConnectionParameters connectionParameters)
         {
+            if (Unreachable)
+            {
+                throw new InvalidOperationException("The device is unreachable.");
+            }
             Created++;
             return new DeviceSession();
         }
@@ -50,9 +57,23 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
 
     sealed class ManualClock : Lantedor.Diagnostics.Timing.TimeProvider
     {
+        Action m_reading;
+
         public DateTime Now { get; set; } = DateTime.UtcNow;
 
-        public override DateTime UtcNow => Now;
+        /// <summary>
+        /// Runs once, at the next read of the clock.
+        /// </summary>
+        public Action Reading { set => m_reading = value; }
+
+        public override DateTime UtcNow
+        {
+            get
+            {
+                Interlocked.Exchange(ref m_reading, null)?.Invoke();
+                return Now;
+            }
+        }
     }
 
     /// <summary>
@@ -70,6 +91,23 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             {
                 Thread.Sleep(s_inactivityTimeout);
             }
+        }
+
+        /// <summary>
+        /// Moves the clock past the timeout when the purge reads it, that is after the purge has read
+        /// a session's abandoned time, and there lets a caller on another thread take a session.
+        /// </summary>
+        static TSession TakeDuringPurge<TSession>(ManualClock clock, Func<TSession> take)
+        {
+            Task<TSession> taken = null;
+            clock.Reading = () =>
+            {
+                clock.Now += TimeSpan.FromMinutes(1);
+                taken = Task.Factory.StartNew(take, TaskCreationOptions.LongRunning);
+                taken.Wait(s_inactivityTimeout * 4);
+            };
+            WaitFor(() => Volatile.Read(ref taken) != null);
+            return taken.Result;
         }
 
         /// <summary>
@@ -98,6 +136,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             using var container = new PerishableSessionContainer<IDeviceSession>(repository, factory, new SessionConfiguration(TimeSpan.MaxValue));
             var key = new GuidSessionKey();
             DeviceSession device;
+            Assert.Throws<ArgumentException>(() => container.GetOrCreateSession(key));
 
             using (var scope = new ConnectionScope<IDeviceSession>(key, container, repository))
             {
@@ -111,7 +150,6 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
 
             Assert.True(device.IsDisposed);
             Assert.Equal(0, repository.Count);
-            Assert.Throws<ArgumentException>(() => container.GetOrCreateSession(new GuidSessionKey()));
         }
 
         [Fact]
@@ -132,11 +170,11 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             Thread.Sleep(s_inactivityTimeout * 4);
             Assert.False(idle.IsDisposed);
 
-            clock.Now += TimeSpan.FromMinutes(1);
+            using var racing = TakeDuringPurge(clock, () => container.GetOrCreateSession(idleKey));
             WaitFor(() => idle.IsDisposed);
             Assert.True(idle.IsDisposed);
             Assert.False(held.Device.IsDisposed);
-            Assert.NotSame(idle, container.GetOrCreateSession(idleKey).Device);
+            Assert.NotSame(idle, racing.Device);
         });
 
         [Fact]
@@ -146,6 +184,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             using var container = new LegacyPerishableSessionContainer<IDeviceSession>(factory, s_inactivityTimeout);
             var parameters = Camera();
             DeviceSession device;
+            factory.Unreachable = true;
+            Assert.Throws<InvalidOperationException>(() => container.GetOrCreateSession(parameters));
+            factory.Unreachable = false;
 
             using (var first = container.GetOrCreateSession(parameters))
             using (var second = container.GetOrCreateSession((ConnectionParameters)parameters.Clone()))
@@ -155,9 +196,10 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             }
             Assert.Equal(1, factory.Created);
 
-            clock.Now += TimeSpan.FromMinutes(1);
+            using var racing = TakeDuringPurge(clock, () => container.GetOrCreateSession(parameters));
             WaitFor(() => device.IsDisposed);
             Assert.True(device.IsDisposed);
+            Assert.NotSame(device, racing.Device);
         });
     }
 }

@@ -22,6 +22,11 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Session
         private readonly IDisposable m_purgeSubscription;
         private readonly ISessionFactory<TSession> m_sessionFactory;
         private int m_disposableState;
+        /// <summary>
+        /// Held to take a reference and to purge idle sessions, so that no reference is taken from
+        /// a session that the purge has chosen.
+        /// </summary>
+        private readonly object m_lock = new object();
         private readonly ConcurrentDictionary<ConnectionParameters, Lazy<IPerishableSession<TSession>>> m_perishableSessions = new ConcurrentDictionary<ConnectionParameters, Lazy<IPerishableSession<TSession>>>();
 
         public LegacyPerishableSessionContainer(ISessionFactory<TSession> sessionFactory, TimeSpan inactivityTimeout)
@@ -49,15 +54,25 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Session
                 throw new ObjectDisposedException(GetType().FullName);
             }
 
-            // Lazy with ExecutionAndPublication ensures that concurrent callers racing on GetOrAdd
-            // create the device session only once. Lazies that lose the race are discarded
-            // unevaluated.
-            var session = m_perishableSessions.GetOrAdd(connectionParameters,
-                new Lazy<IPerishableSession<TSession>>(() => new PerishableSession<TSession>(m_sessionFactory.CreateSession(connectionParameters), m_sessionFactory),
-                    LazyThreadSafetyMode.ExecutionAndPublication));
-            // Each call takes a reference, which keeps the session out of the idle purge until
-            // that reference is released.
-            return session.Value.GetReference();
+            // Callers take the lock in turn, and Lazy with ExecutionAndPublication creates the device
+            // session only once. A creation that throws leaves no entry, so the next call tries again.
+            lock (m_lock)
+            {
+                var session = m_perishableSessions.GetOrAdd(connectionParameters,
+                    new Lazy<IPerishableSession<TSession>>(() => new PerishableSession<TSession>(m_sessionFactory.CreateSession(connectionParameters), m_sessionFactory),
+                        LazyThreadSafetyMode.ExecutionAndPublication));
+                // Each call takes a reference, which keeps the session out of the idle purge until
+                // that reference is released.
+                try
+                {
+                    return session.Value.GetReference();
+                }
+                catch when (!session.IsValueCreated)
+                {
+                    m_perishableSessions.TryRemove(connectionParameters, out _);
+                    throw;
+                }
+            }
         }
 
         /// <inheritdoc />
@@ -79,12 +94,15 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Session
         {
             // Sessions not yet created are skipped. The keys are snapshotted with ToArray before
             // removal so the dictionary is not changed during the query.
-            m_perishableSessions
-                .Where(keyValuePair => keyValuePair.Value.IsValueCreated
-                                       && keyValuePair.Value.Value.AbandonedTime < (TimeProvider.Current.UtcNow - inactivityTimeout))
-                .Select(keyValuePair => keyValuePair.Key)
-                .ToArray()
-                .ForEach(PurgeSession);
+            lock (m_lock)
+            {
+                m_perishableSessions
+                    .Where(keyValuePair => keyValuePair.Value.IsValueCreated
+                                           && keyValuePair.Value.Value.AbandonedTime < (TimeProvider.Current.UtcNow - inactivityTimeout))
+                    .Select(keyValuePair => keyValuePair.Key)
+                    .ToArray()
+                    .ForEach(PurgeSession);
+            }
         }
 
         public void Dispose()

@@ -22,6 +22,11 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Session
         private readonly ISessionFactory<TSession> m_sessionFactory;
         private int m_disposableState;
         /// <summary>
+        /// Held to take a reference and to purge idle sessions, so that no reference is taken from
+        /// a session that the purge has chosen.
+        /// </summary>
+        private readonly object m_lock = new object();
+        /// <summary>
         /// Sessions are keyed by ISessionKey, so each key has its own session even when parameters
         /// match. Lazy creation prevents duplicate connections when callers race.
         /// </summary>
@@ -79,10 +84,21 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Session
             }
 
             // Creation is deferred until Value is read, and only one caller runs CreateSession for
-            // a given key.
-            var session = m_perishableSessions.GetOrAdd(sessionKey, new Lazy<IPerishableSession<TSession>>(() => CreateSession(sessionKey),
-                    LazyThreadSafetyMode.ExecutionAndPublication));
-            return session.Value.GetReference();
+            // a given key. A creation that throws leaves no entry, so the next call tries again.
+            lock (m_lock)
+            {
+                var session = m_perishableSessions.GetOrAdd(sessionKey, new Lazy<IPerishableSession<TSession>>(() => CreateSession(sessionKey),
+                        LazyThreadSafetyMode.ExecutionAndPublication));
+                try
+                {
+                    return session.Value.GetReference();
+                }
+                catch when (!session.IsValueCreated)
+                {
+                    m_perishableSessions.TryRemove(sessionKey, out _);
+                    throw;
+                }
+            }
         }
 
         /// <inheritdoc />
@@ -117,12 +133,15 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Session
         {
             // Only created sessions whose last release is older than the timeout are purged. The
             // keys are copied first so that PurgeSession can mutate the dictionary.
-            m_perishableSessions
-                .Where(keyValuePair => keyValuePair.Value.IsValueCreated
-                                       && keyValuePair.Value.Value.AbandonedTime < (TimeProvider.Current.UtcNow - inactivityTimeout))
-                .Select(keyValuePair => keyValuePair.Key)
-                .ToArray()
-                .ForEach(PurgeSession);
+            lock (m_lock)
+            {
+                m_perishableSessions
+                    .Where(keyValuePair => keyValuePair.Value.IsValueCreated
+                                           && keyValuePair.Value.Value.AbandonedTime < (TimeProvider.Current.UtcNow - inactivityTimeout))
+                    .Select(keyValuePair => keyValuePair.Key)
+                    .ToArray()
+                    .ForEach(PurgeSession);
+            }
         }
     }
 }
