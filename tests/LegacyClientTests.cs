@@ -55,6 +55,21 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             }
 
             protected override IHttpResponseMsg ParseResultPage(IRequestMsg requestMsg, string page) => Parse(page);
+
+            public static string Extract(WebResponse response) => ExtractPageTextFromResponse(response);
+        }
+
+        /// <summary>
+        /// A response whose body read fails as a timed-out read does on the .NET Framework.
+        /// </summary>
+        sealed class TimedOutResponse : WebResponse
+        {
+            sealed class TimedOutStream : MemoryStream
+            {
+                public override int Read(byte[] buffer, int offset, int count) => throw new WebException("The operation has timed out.", WebExceptionStatus.Timeout);
+            }
+
+            public override Stream GetResponseStream() => new TimedOutStream();
         }
 
         static Task<HttpResponseMsg<Dictionary<string, string>>> RetrieveAsync(ConnectionParameters parameters, CancellationToken ct = default, int timeout = 10000) =>
@@ -136,6 +151,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Tests
             Assert.Equal("Front", posted.ParamValuePairList["Name"]);
 
             Assert.Null(await RetrieveAsync(parameters, new CancellationToken(true)));
+            Assert.Equal(WebExceptionStatus.Timeout, Assert.Throws<WebException>(() => ParametersPageRetriever.Extract(new TimedOutResponse())).Status);
         }
 
         [Theory]

@@ -112,7 +112,8 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.HttpPageRetriever
                 endOfInitContent.Clear();
                 endOfInitContent.AppendLine("Web exception occurred when trying to get web page. This should not have happened.");
                 endOfInitContent.Append("Exception: " + e.Message);
-                endOfInitContent.Clear();
+                // Rethrown with its status, so that the caller maps it as it maps a failed request.
+                throw new WebException(endOfInitContent.ToString(), e, e.Status, e.Response);
             }
             finally
             {
