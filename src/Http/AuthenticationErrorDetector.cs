@@ -88,8 +88,8 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
 
         static bool IsAuthenticationSchemeSupported(HttpResponseMessage response, AuthenticationSchemes scheme)
         {
-            // Scheme names are compared case-sensitively with the enum names "Digest" and "Basic".
-            bool? authenticationSchemeExists = response.Headers?.WwwAuthenticate?.Any(value => value?.Scheme == scheme.ToString());
+            // Scheme names are compared with the enum names "Digest" and "Basic", ignoring case.
+            bool? authenticationSchemeExists = response.Headers?.WwwAuthenticate?.Any(value => string.Equals(value?.Scheme, scheme.ToString(), StringComparison.OrdinalIgnoreCase));
             return authenticationSchemeExists.HasValue && authenticationSchemeExists.Value;
         }
 

@@ -40,7 +40,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
                 request.RequestUri = response.Headers.Location.IsAbsoluteUri ?
                     response.Headers.Location :
                     new Uri(request.RequestUri, response.Headers.Location);
-                // The first redirect response is replaced without being disposed.
+                response.Dispose();
                 response = await m_client.SendAsync(request, completionOption, ct);
             }
 

@@ -1,5 +1,6 @@
 #region Using Directives
 
+using System;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -82,7 +83,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http
 
         static bool IsAuthenticationSchemeSupported(HttpResponseMessage response, string scheme)
         {
-            bool? authenticationSchemeExists = response.Headers?.WwwAuthenticate?.Any(value => value?.Scheme == scheme);
+            bool? authenticationSchemeExists = response.Headers?.WwwAuthenticate?.Any(value => string.Equals(value?.Scheme, scheme, StringComparison.OrdinalIgnoreCase));
             return authenticationSchemeExists.HasValue && authenticationSchemeExists.Value;
         }
     }

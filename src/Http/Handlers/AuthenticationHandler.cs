@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -30,7 +31,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.Handlers
             {
                 // Attempt digest authentication.
                 var credentials = m_credentials.GetCredential(request.RequestUri, "Digest");
-                var authenticateHeaderValue = httpResponseMessage.Headers.WwwAuthenticate.FirstOrDefault(h => h.Scheme == "Digest");
+                var authenticateHeaderValue = httpResponseMessage.Headers.WwwAuthenticate.FirstOrDefault(h => string.Equals(h.Scheme, "Digest", StringComparison.OrdinalIgnoreCase));
 
                 if (credentials != null && authenticateHeaderValue != null)
                 {
@@ -39,12 +40,13 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.Handlers
                                                    .GetAuthorization(credentials, request.RequestUri, request.Method.Method);
 
                     request.Headers.Authorization = new AuthenticationHeaderValue("Digest", authorizationValue);
+                    httpResponseMessage.Dispose();
                     return await base.SendAsync(request, cancellationToken);
                 }
                 
                 // Attempt basic authentication.
                 credentials = m_credentials.GetCredential(request.RequestUri, "Basic");
-                authenticateHeaderValue = httpResponseMessage.Headers.WwwAuthenticate.FirstOrDefault(h => h.Scheme == "Basic");
+                authenticateHeaderValue = httpResponseMessage.Headers.WwwAuthenticate.FirstOrDefault(h => string.Equals(h.Scheme, "Basic", StringComparison.OrdinalIgnoreCase));
 
                 if (credentials != null && authenticateHeaderValue != null)
                 {
@@ -52,6 +54,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.Handlers
 
                     var authorizationValue = parser.GetAuthorization(credentials);
                     request.Headers.Authorization = new AuthenticationHeaderValue("Basic", authorizationValue);
+                    httpResponseMessage.Dispose();
                     return await base.SendAsync(request, cancellationToken);
                 }
             }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -81,7 +82,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 
         private static bool IsSchemeIsPresent(HttpResponseMessage response, AuthenticationSchemes scheme)
         {
-            return response.Headers?.WwwAuthenticate?.Any(value => value?.Scheme == scheme.ToString()) == true;
+            return response.Headers?.WwwAuthenticate?.Any(value => string.Equals(value?.Scheme, scheme.ToString(), StringComparison.OrdinalIgnoreCase)) == true;
         }
     }
 }
