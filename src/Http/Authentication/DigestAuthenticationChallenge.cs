@@ -111,8 +111,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.Authentication
             // The count is raised before anything is appended, so the first call sends
             // nc=00000001. AppendResponse reads the raised value, so the hash and the nc field
             // agree.
-            var nonceCount = NonceCount + 1;
-            NonceCount = nonceCount;
+            NonceCount++;
             var authorizationBuilder = new StringBuilder();
             AppendUsername(authorizationBuilder, credentials.UserName);
             AppendRealm(authorizationBuilder);

@@ -70,9 +70,9 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.Authentication
             // block of ComputeDigestResponse. MD5's 16 bytes give 32 hex characters.
             return delegate (string data)
             {
-                byte[] array = algorithm.ComputeHash(Encoding.UTF8.GetBytes(data));
+                byte[] hash = algorithm.ComputeHash(Encoding.UTF8.GetBytes(data));
                 var stringBuilder = new StringBuilder();
-                foreach (byte b in array)
+                foreach (byte b in hash)
                 {
                     stringBuilder.Append($"{b:x2}");
                 }
@@ -82,17 +82,17 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.Authentication
 
         private string ComputeDigestResponseRfc2069(Func<string, string> hashFunction)
         {
-            string text = hashFunction(Credentials.UserName + ":" + Realm + ":" + Credentials.Password);
-            string text2 = hashFunction(Method + ":" + RequestUri.PathAndQuery);
-            return hashFunction(text + ":" + ServerNonce + ":" + text2);
+            string ha1 = hashFunction(Credentials.UserName + ":" + Realm + ":" + Credentials.Password);
+            string ha2 = hashFunction(Method + ":" + RequestUri.PathAndQuery);
+            return hashFunction(ha1 + ":" + ServerNonce + ":" + ha2);
         }
 
         private string ComputeDigestResponseRfc7616(Func<string, string> hashFunction)
         {
-            string text = hashFunction(Credentials.UserName + ":" + Realm + ":" + Credentials.Password);
-            string text2 = hashFunction(Method + ":" + RequestUri.PathAndQuery);
+            string ha1 = hashFunction(Credentials.UserName + ":" + Realm + ":" + Credentials.Password);
+            string ha2 = hashFunction(Method + ":" + RequestUri.PathAndQuery);
             // The nonce count is padded exactly as in the header, e.g. 1 becomes "00000001".
-            return hashFunction($"{text}:{ServerNonce}:{NonceCount:D8}:{ClientNonce}:{Qop}:{text2}");
+            return hashFunction($"{ha1}:{ServerNonce}:{NonceCount:D8}:{ClientNonce}:{Qop}:{ha2}");
         }
     }
 }
