@@ -39,11 +39,11 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
             {
                 AuthenticationSchemes authenticationSchemes;
 
-                if (IsSchemeIsPresent(response, AuthenticationSchemes.Digest))
+                if (IsSchemePresent(response, AuthenticationSchemes.Digest))
                 {
                     authenticationSchemes = AuthenticationSchemes.Digest;
                 }
-                else if (IsSchemeIsPresent(response, AuthenticationSchemes.Basic))
+                else if (IsSchemePresent(response, AuthenticationSchemes.Basic))
                 {
                     authenticationSchemes = AuthenticationSchemes.Basic;
                 }
@@ -61,7 +61,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 
         private static void ThrowIfSchemeIsDigest(HttpResponseMessage response)
         {
-            if (IsSchemeIsPresent(response, AuthenticationSchemes.Digest))
+            if (IsSchemePresent(response, AuthenticationSchemes.Digest))
             {
                 throw new NetworkException(NetworkStatusCode.Unauthorized, response.ReasonPhrase);
             }
@@ -69,7 +69,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 
         private static void ThrowIfSchemeIsBasic(HttpResponseMessage response, NetworkCredential basicCredential)
         {
-            if (IsSchemeIsPresent(response, AuthenticationSchemes.Basic))
+            if (IsSchemePresent(response, AuthenticationSchemes.Basic))
             {
                 if (basicCredential != null)
                 {
@@ -80,7 +80,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
             }
         }
 
-        private static bool IsSchemeIsPresent(HttpResponseMessage response, AuthenticationSchemes scheme)
+        private static bool IsSchemePresent(HttpResponseMessage response, AuthenticationSchemes scheme)
         {
             return response.Headers?.WwwAuthenticate?.Any(value => string.Equals(value?.Scheme, scheme.ToString(), StringComparison.OrdinalIgnoreCase)) == true;
         }

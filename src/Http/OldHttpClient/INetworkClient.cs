@@ -13,7 +13,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Http.OldHttpClient
 
 		Task<string> GetAsync(string path, CancellationToken ct);
 
-		Task<HttpResponseMessage> PostAsync(string path, global::System.Net.Http.HttpContent content, CancellationToken ct);
+		Task<HttpResponseMessage> PostAsync(string path, HttpContent content, CancellationToken ct);
 
 		/// <summary>
 		/// Takes a plain int. The unit is set by the implementation.
