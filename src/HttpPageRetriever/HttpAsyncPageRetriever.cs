@@ -76,21 +76,21 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.HttpPageRetriever
         {
             // declare inside to make it thread-safe
             var done = false;
-            StringBuilder endOfInitContent = new StringBuilder();
+            StringBuilder pageText = new StringBuilder();
             try
             {
-                using (Stream echoResponseStreamObject = response.GetResponseStream())
+                using (Stream responseStream = response.GetResponseStream())
                 {
                     var bytesReceivedCount = 0;
                     var buffer = new byte[8192];
                     while (!done)
                     {
-                        // Receive echo data stream each time
-                        if (echoResponseStreamObject != null)
+                        // Receive the response stream each time
+                        if (responseStream != null)
                         {
                             // If the stream is null, the count stays 0 and the loop ends after one
                             // pass with empty text.
-                            bytesReceivedCount = echoResponseStreamObject.Read(buffer, 0, buffer.Length);
+                            bytesReceivedCount = responseStream.Read(buffer, 0, buffer.Length);
                         }
 
                         // Read current bytes from byte string
@@ -100,7 +100,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.HttpPageRetriever
                             // decoding is single-byte, decoding each chunk separately cannot split
                             // a character.
                             var currentContent = Encoding.ASCII.GetString(buffer, 0, bytesReceivedCount);
-                            endOfInitContent.Append(currentContent);
+                            pageText.Append(currentContent);
                         }
                         // Check if complete request processed
                         done = bytesReceivedCount <= 0; //should be zero
@@ -109,18 +109,18 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.HttpPageRetriever
             }
             catch (WebException e)
             {
-                endOfInitContent.Clear();
-                endOfInitContent.AppendLine("Web exception occurred when trying to get web page. This should not have happened.");
-                endOfInitContent.Append("Exception: " + e.Message);
+                pageText.Clear();
+                pageText.AppendLine("Web exception occurred when trying to get web page. This should not have happened.");
+                pageText.Append("Exception: " + e.Message);
                 // Rethrown with its status, so that the caller maps it as it maps a failed request.
-                throw new WebException(endOfInitContent.ToString(), e, e.Status, e.Response);
+                throw new WebException(pageText.ToString(), e, e.Status, e.Response);
             }
             finally
             {
                 // The response is closed here even though the caller also disposes it.
                 response.Close();
             }
-            return endOfInitContent.ToString();
+            return pageText.ToString();
         }
 
         protected virtual HttpWebRequest CreateRequest(Uri requestUri, ConnectionParameters connectParams)
@@ -130,7 +130,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.HttpPageRetriever
 
         protected virtual HttpWebRequest CreateRequest(Uri requestUri, ConnectionParameters connectParams, bool keepAlive)
         {
-            return CreateRequest(requestUri, connectParams, keepAlive, (Cookie)null);
+            return CreateRequest(requestUri, connectParams, keepAlive, null);
         }
 
         protected virtual HttpWebRequest CreateRequest(Uri requestUri, ConnectionParameters connectParams, bool keepAlive, Cookie cookie)

@@ -82,16 +82,16 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.HttpPageRetriever
             var connectParams = requestMsg.ConnectParams;
             if (connectParams.AuthScheme != AuthenticationScheme.Digest) // to reduce overhead and to limit security impact with cameras sending anonymously, only check when camera requires minimal authentication configured
             {
-                string wwwAuthenticateHeader = httpRequestHeaders["Authorization"];
-                if (!string.IsNullOrEmpty(wwwAuthenticateHeader))
+                string authorizationHeader = httpRequestHeaders["Authorization"];
+                if (!string.IsNullOrEmpty(authorizationHeader))
                 {
                     // A header naming neither scheme stays Anonymous and changes nothing.
                     AuthenticationScheme authenticateScheme = AuthenticationScheme.Anonymous;
-                    if (wwwAuthenticateHeader.Contains(AuthenticationScheme.Digest.ToString()))
+                    if (authorizationHeader.Contains(AuthenticationScheme.Digest.ToString()))
                     {
                         authenticateScheme = AuthenticationScheme.Digest;
                     }
-                    else if (wwwAuthenticateHeader.Contains(AuthenticationScheme.Basic.ToString()))
+                    else if (authorizationHeader.Contains(AuthenticationScheme.Basic.ToString()))
                     {
                         authenticateScheme = AuthenticationScheme.Basic;
                     }
