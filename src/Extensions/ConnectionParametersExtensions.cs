@@ -5,7 +5,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Extensions
     public static class ConnectionParametersExtensions
     {
         /// <summary>
-        /// The scheme follows UseSecureConnection, and CommandPort is cast to int for UriBuilder.
+        /// The scheme follows UseSecureConnection, and the port is CommandPort.
         /// </summary>
         public static Uri BuildHttpUri(this ConnectionParameters connectionParameters)
         {
@@ -18,7 +18,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Extensions
                 uri = new UriBuilder(
                     scheme,
                     connectionParameters.HostAddress,
-                    (int)connectionParameters.CommandPort).Uri;
+                    connectionParameters.CommandPort).Uri;
             }
             else
             {
@@ -29,7 +29,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.Extensions
                 uri = new UriBuilder(
                     scheme,
                     connectionParameters.HostAddress,
-                    (int)connectionParameters.CommandPort,
+                    connectionParameters.CommandPort,
                     path).Uri;
             }
 
