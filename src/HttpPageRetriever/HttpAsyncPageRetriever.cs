@@ -85,7 +85,7 @@ namespace Lantedor.DeviceIntegration.Protocol.Common.HttpPageRetriever
                     var buffer = new byte[8192];
                     while (!done)
                     {
-                        // Receive the response stream each time
+                        // Read the next chunk of the response stream
                         if (responseStream != null)
                         {
                             // If the stream is null, the count stays 0 and the loop ends after one
